@@ -10,7 +10,7 @@ namespace Evvonex.Base.Utils
         public static FileInfo PackageFilesToZip(IEnumerable<FileInfo> files,string outputfile)
         {
             FileInfo fileInfo = new FileInfo(Path.Combine(Path.GetDirectoryName(outputfile), Path.GetFileNameWithoutExtension(outputfile)) + ".zip");
-            using (ZipOutputStream outputStream = new ZipOutputStream(fileInfo.OpenWrite()))
+            using (ZipOutputStream outputStream = new ZipOutputStream(fileInfo.Create()))
             {
                 byte[] buffer = new byte[BUFF_SIZE];
                 outputStream.SetLevel(9);
