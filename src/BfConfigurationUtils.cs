@@ -102,10 +102,13 @@ namespace Evvonex.Base.Utils
         /// <returns></returns>
         public static BfConnectionSetting GetConnectionSetting(string key)
         {
-            if (ConfigurationManager.ConnectionStrings[key] != null)
+            // Read from a copy of the config file: under Mono, System.Web takes ConfigurationManager's
+            // connection strings over, and saving Config after reading its connection strings drops them.
+            var connectionStrings = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = Config.FilePath }, ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings;
+            if (connectionStrings[key] != null)
             {
-                string providerString = ConfigurationManager.ConnectionStrings[key].ProviderName;
-                string connectionString = ConfigurationManager.ConnectionStrings[key].ConnectionString;
+                string providerString = connectionStrings[key].ProviderName;
+                string connectionString = connectionStrings[key].ConnectionString;
                 var prolist = providerString.Split(',');
                 int maxRead = 0;
                 if (prolist.Length <= 1 || !int.TryParse(prolist[1], out maxRead))
