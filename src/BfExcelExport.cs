@@ -274,7 +274,12 @@ namespace Evvonex.Base.Utils
             // With no open workbook, no rows are pending and only disposal remains.
             if (m_workbook != null)
             {
-                SaveWorkSheet();
+                // A cache that a flush has just emptied has nothing to write; writing it would
+                // blank the last row.
+                if (m_cachInx > 0)
+                {
+                    SaveWorkSheet();
+                }
                 SaveWorkbook();
             }
             Dispose();
@@ -291,20 +296,26 @@ namespace Evvonex.Base.Utils
         {
             try
             {
-                // Only an explicit Dispose releases the COM objects. The finalizer path just marks
-                // the object disposed, and any release error is ignored.
+                // Only an explicit Dispose closes an open workbook unsaved, quits Excel and releases
+                // the COM objects. The finalizer path just marks the object disposed, and any
+                // release error is ignored.
                 if (!bDisposed & disposing)
                 {
                     Excel.Application excel = this.m_excel;
                     this.m_excel = null;
                     if (m_workbook != null)
                     {
+                        m_workbook.Close(false, MISS, MISS);
                         Marshal.ReleaseComObject(m_workbook);
                     }
                     if (excel != null)
                     {
                         Marshal.ReleaseComObject(excel.Workbooks);
+                        excel.Quit();
                         Marshal.ReleaseComObject(excel);
+                        // The sheets and ranges used above hold Excel too; collecting them lets it end.
+                        GC.Collect();
+                        GC.WaitForPendingFinalizers();
                     }
                 }
             }

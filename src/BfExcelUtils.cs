@@ -151,7 +151,7 @@ namespace Evvonex.Base.Utils
                         dynamic range_val = range.Cells[i + 1, j + 1];
                         dynamic range_data = string.Empty;
                         if (range_val != null && range_val.Value != null) range_data = range_val.Value;
-                        rowData.Add(cols[j], range_data);
+                        rowData[cols[j]] = range_data;
                     }
                     ReadRowEvent(i, rowData);
                 }
@@ -189,7 +189,7 @@ namespace Evvonex.Base.Utils
                 {
                     Range sheetRange = sheet.UsedRange;
                     string[] cols = new string[sheetRange.Columns.Count];
-                    int rowCount = sheetRange.Rows.Count;
+                    int rowCount = sheetRange.Rows.Count - 1;
                     BfSheetEventArgs sheet_evt = new BfSheetEventArgs(sheet.Name, sheetRange.Columns.Count, sheetRange.Rows.Count - 1);
                     SheetEvent(ExcelOperation.Open, sheet_evt);
                     ReadRow(cols, sheetRange);
@@ -211,6 +211,10 @@ namespace Evvonex.Base.Utils
                 }
                 excelRead.Quit();
                 Marshal.ReleaseComObject(excelRead);
+                // The Workbooks, Sheets, Rows, Columns and cells read above hold Excel too;
+                // collecting them lets it end.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
                 ExcelEvent(ExcelOperation.Close, excelopen_evt);
             }
         }

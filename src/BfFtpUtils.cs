@@ -46,7 +46,7 @@ namespace Evvonex.Base.Utils
         }
         public string BuildFtpUrl(string path)
         {
-            return string.Format(DOWN_URL_FMT, ftpCredential.UserName, ftpCredential.Password, FtpUrl.Host, FtpUrl.Port, path);
+            return string.Format(DOWN_URL_FMT, Uri.EscapeDataString(ftpCredential.UserName), Uri.EscapeDataString(ftpCredential.Password), FtpUrl.Host, FtpUrl.Port, path);
         }
         public void Upload(string filefullpath, FileInfo file)
         {
@@ -70,7 +70,7 @@ namespace Evvonex.Base.Utils
         {
             FtpWebRequest request = CreateFtpRequest(filefullpath);
             request.Method = "RETR";
-            using (FileStream contentStream = file.OpenWrite())
+            using (FileStream contentStream = file.Create())
             {
                 using (WebResponse response = request.GetResponse())
                 {
@@ -110,7 +110,19 @@ namespace Evvonex.Base.Utils
 
         public bool RemoteDirExists(string path)
         {
-            return RemoteFileList(path).Length != 0;
+            // With a trailing slash the request changes into the folder first, which fails only
+            // when the folder is missing, so an empty folder counts as existing.
+            FtpWebRequest request = CreateFtpRequest(path.TrimEnd('/') + "/");
+            request.Method = "NLST";
+            try
+            {
+                using (WebResponse response = request.GetResponse()) { response.Close(); }
+                return true;
+            }
+            catch (WebException)
+            {
+                return false;
+            }
         }
 
         public string[] RemoteFileList(string path)

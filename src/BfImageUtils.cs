@@ -130,10 +130,12 @@ namespace Evvonex.Base.Utils
                             }
                             startx += img.Width / 6 + fsize.Width;
                         }
+                        f.Dispose();
                     }
                     bmp.Save(outsm, ImageFormat.Jpeg);
                 }
             }
+            brush.Dispose();
         }
 
         public static void RemoveImageColors(System.IO.Stream insm, System.IO.Stream outsm, BfColorRanger ranger)

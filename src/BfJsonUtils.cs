@@ -8,6 +8,7 @@
  */
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -90,8 +91,8 @@ namespace Evvonex.Base.Utils
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
                 // The value is written raw, so the trimmed text goes into the output unquoted, as
-                // a JSON number.
-                writer.WriteRawValue(GetNumbericString(value.ToString()));
+                // a JSON number; the invariant culture keeps its decimal point a point.
+                writer.WriteRawValue(GetNumbericString(Convert.ToString(value, CultureInfo.InvariantCulture)));
             }
             #endregion
         }

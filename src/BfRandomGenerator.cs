@@ -16,7 +16,7 @@ namespace Evvonex.Base.Utils
         {
             byte[] data = new byte[4];
             generator.GetBytes(data);
-            return Math.Abs(BitConverter.ToInt32(data, 0));
+            return BitConverter.ToInt32(data, 0) & int.MaxValue;
         }
 
         public int Next(int minValue, int maxValue)

@@ -53,6 +53,50 @@ namespace Evvonex.Base.Utils.Tests
         }
 
         [Fact]
+        public void FinishWriteRightAfterAFlushKeepsTheLastRow()
+        {
+            // 10240 columns make a cache of 10 rows, which the header and nine rows fill.
+            var file = Path.Combine(NewDir(), "full.xlsx");
+            var exportor = new BfExcelExportor(file);
+            for (var i = 1; i <= 9; i++)
+            {
+                var row = new Dictionary<string, object>();
+                for (var c = 0; c < 10240; c++)
+                {
+                    row.Add("c" + c, c == 0 ? "item" + i : null);
+                }
+                exportor.WirteToWorksheet(row);
+            }
+            Assert.Throws<ArgumentException>(() => exportor.FinishWrite());
+
+            using (var book = new XLWorkbook(file))
+            {
+                Assert.Equal("item9", book.Worksheet(1).Cell(10, 1).GetString());
+            }
+        }
+
+        [Fact]
+        public void ReadKeepsTheRowsOfASheetWithBlankHeaders()
+        {
+            var file = Path.Combine(NewDir(), "blank.xlsx");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (var book = new XLWorkbook())
+            {
+                var sheet = book.Worksheets.Add("data");
+                sheet.Cell(1, 1).Value = "name";
+                sheet.Cell(2, 1).Value = "a";
+                sheet.Cell(2, 3).Value = "c";
+                book.SaveAs(file);
+            }
+            var helper = BfExcelUtils.GetExcelHelper(new FileInfo(file));
+            var read = new List<string>();
+            helper.OnReadRow += (sender, args) => read.Add((string)args.RowData["name"]);
+
+            Assert.Throws<ArgumentException>(() => helper.Open());
+            Assert.Equal(new[] { "a" }, read);
+        }
+
+        [Fact]
         public void ReadHandsOnRowsAndKeepsTheRowsWhoseHandlerFails()
         {
             var helper = BfExcelUtils.GetExcelHelper(Export(NewDir(), new List<int>()));

@@ -82,7 +82,8 @@ namespace Evvonex.Base.Utils.Tests
             Assert.True(m_ftp.RemoteDirExists("pub"));
             Assert.Equal(9, m_ftp.RemoteFileSize("pub/hello.txt"));
 
-            var copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var copy = Path.GetTempFileName();
+            File.WriteAllText(copy, "an older and longer file");
             m_ftp.DownLoad("pub/hello.txt", new FileInfo(copy));
             Assert.Equal("hello ftp", File.ReadAllText(copy));
 
@@ -91,7 +92,11 @@ namespace Evvonex.Base.Utils.Tests
 
             m_ftp.RemoteMakeDir("pub/made");
             Assert.Contains(m_ftp.RemoteFileList("pub"), n => n.EndsWith("made"));
+            Assert.True(m_ftp.RemoteDirExists("pub/made"));
             Assert.Equal("ftp://anonymous:@127.0.0.1:" + m_ftp.FtpUrl.Port + "/pub/a.txt", m_ftp.BuildFtpUrl("pub/a.txt"));
+            var address = new Uri(new BfFtpUtils("ftp://127.0.0.1:21", "user", "p@ss/word").BuildFtpUrl("a.txt"));
+            Assert.Equal("127.0.0.1", address.Host);
+            Assert.Equal("user:p%40ss%2Fword", address.UserInfo);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;
 using Xunit;
@@ -21,6 +22,16 @@ namespace Evvonex.Base.Utils.Tests
         {
             var json = BfJsonUtils.Serializer(new Order { Name = "a", Price = 1.500m, Rate = 2.0, Count = 100 });
             Assert.Equal("{\"Name\":\"a\",\"Price\":1.5,\"Rate\":2,\"Count\":100,\"Left\":null}", json);
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal("{\"Name\":null,\"Price\":1.5,\"Rate\":0.25,\"Count\":0,\"Left\":null}", BfJsonUtils.Serializer(new Order { Price = 1.50m, Rate = 0.25 }));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var order = BfJsonUtils.Deserialize<Order>("{\"Price\":1.50,\"Count\":3.0,\"Left\":null}");
             Assert.Equal(1.5m, order.Price);
