@@ -180,17 +180,17 @@ namespace Evvonex.Base.Utils
             }
             BfExcelEventArgs excelopen_evt = new BfExcelEventArgs(ExcelFile);
             Application excelRead = new Application();
-            Workbook excelSheets = null;
+            Workbook workbook = null;
             try
             {
-                excelSheets = excelRead.Workbooks.Open(ExcelFile.FullName);
+                workbook = excelRead.Workbooks.Open(ExcelFile.FullName);
                 ExcelEvent(ExcelOperation.Open, excelopen_evt);
-                foreach (Worksheet sheet in excelSheets.Sheets)
+                foreach (Worksheet sheet in workbook.Sheets)
                 {
                     Range sheetRange = sheet.UsedRange;
                     string[] cols = new string[sheetRange.Columns.Count];
                     int rowCount = sheetRange.Rows.Count - 1;
-                    BfSheetEventArgs sheet_evt = new BfSheetEventArgs(sheet.Name, sheetRange.Columns.Count, sheetRange.Rows.Count - 1);
+                    BfSheetEventArgs sheet_evt = new BfSheetEventArgs(sheet.Name, sheetRange.Columns.Count, rowCount);
                     SheetEvent(ExcelOperation.Open, sheet_evt);
                     ReadRow(cols, sheetRange);
                     TotalDataCnt += rowCount;
@@ -204,10 +204,10 @@ namespace Evvonex.Base.Utils
             }
             finally
             {
-                if (excelSheets != null)
+                if (workbook != null)
                 {
-                    excelSheets.Close();
-                    Marshal.ReleaseComObject(excelSheets);
+                    workbook.Close();
+                    Marshal.ReleaseComObject(workbook);
                 }
                 excelRead.Quit();
                 Marshal.ReleaseComObject(excelRead);
