@@ -117,7 +117,7 @@ namespace Evvonex.Base.Utils
 
                         int sz = img.Height / 36;
                         if (sz <= 0) sz = 1;
-                        Font f = new Font("微软雅黑", sz, System.Drawing.FontStyle.Bold);
+                        Font f = new Font("微软雅黑", sz, FontStyle.Bold);
                         SizeF fsize = graphics.MeasureString(mark, f);
                         float startx = -img.Width;
                         while (startx < img.Width * 2)
@@ -140,23 +140,23 @@ namespace Evvonex.Base.Utils
 
         public static void RemoveImageColors(System.IO.Stream insm, System.IO.Stream outsm, BfColorRanger ranger)
         {
-            using (System.Drawing.Image img = System.Drawing.Image.FromStream(insm))
+            using (Image img = Image.FromStream(insm))
             {
                 using (Bitmap bmp = new Bitmap(img))
                 {
                     RemoveColors(bmp, ranger);
-                    bmp.Save(outsm, System.Drawing.Imaging.ImageFormat.Png);
+                    bmp.Save(outsm, ImageFormat.Png);
                 }
             }
         }
         public static void ReserveImageColors(System.IO.Stream insm, System.IO.Stream outsm, BfColorRanger ranger)
         {
-            using (System.Drawing.Image img = System.Drawing.Image.FromStream(insm))
+            using (Image img = Image.FromStream(insm))
             {
                 using (Bitmap bmp = new Bitmap(img))
                 {
                     ReserveColors(bmp, ranger);
-                    bmp.Save(outsm, System.Drawing.Imaging.ImageFormat.Png);
+                    bmp.Save(outsm, ImageFormat.Png);
                 }
             }
         }

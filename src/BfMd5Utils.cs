@@ -15,10 +15,10 @@ namespace Evvonex.Base.Utils
         /// <returns>md5字符串</returns>
         public static string ComputMD5(string data)
         {
-            var s = new System.Text.StringBuilder();
-            using (MD5CryptoServiceProvider m_md5 = new MD5CryptoServiceProvider())
+            var s = new StringBuilder();
+            using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
             {
-                foreach (byte b in m_md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(data)))
+                foreach (byte b in md5.ComputeHash(Encoding.UTF8.GetBytes(data)))
                 {
                     s.Append(b.ToString("X2"));
                 }

@@ -32,7 +32,7 @@ namespace Evvonex.Base.Utils
             }
             while (sb.Length < len)
             {
-                op += (int)lstr[op % lstr.Length];
+                op += lstr[op % lstr.Length];
                 sb.Append(PWD_POOL[op++ % PWD_POOL.Length]);
             }
             return sb.ToString();

@@ -88,8 +88,7 @@ namespace Evvonex.Base.Utils
 
         private static HttpWebResponse CreatePostHttpResponse(string url, string input, string contentType, WebHeaderCollection headers)
         {
-            HttpWebRequest request = null;
-            request = WebRequest.Create(url) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
             request.Method = "POST";
             request.ContentType = contentType;
             // The length starts at zero so that an empty or null body sends no request stream at

@@ -16,8 +16,7 @@ namespace Evvonex.Base.Utils
                 outputStream.SetLevel(9);
                 foreach (var local in files)
                 {
-                    var filename = local.Name;  
-                    outputStream.PutNextEntry(new ZipEntry(filename));
+                    outputStream.PutNextEntry(new ZipEntry(local.Name));
                     using (FileStream fileReader = local.OpenRead())
                     {
                         var length = fileReader.Read(buffer, 0, buffer.Length);
